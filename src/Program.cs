@@ -104,6 +104,9 @@ namespace ConsoleApp1
                             //非数値型もありえるはず・・・
                             sb.Append(cell.CellValue.Text);
                         }
+                        else if (cell.InlineString != null) {
+                            sb.Append(cell.InlineString.InnerText);
+                        }
                     }
                     //空文字はいらない
                     string text = sb.ToString();
