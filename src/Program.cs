@@ -19,7 +19,7 @@ namespace ConsoleApp1
         /// Returns the text of the first body-level paragraph that holds something besides spaces
         /// and tabs, or "" when there is none. Paragraphs inside tables are not read.
         /// </summary>
-        private static string getDocumetFileName(string fileName) {
+        private static string getDocumentText(string fileName) {
 
             using (WordprocessingDocument wdDoc = WordprocessingDocument.Open(fileName, false))
             {
@@ -69,7 +69,7 @@ namespace ConsoleApp1
             return "";
         }
 
-        private static string getExcelFileName(string fileName) {
+        private static string getExcelText(string fileName) {
             using (var document = SpreadsheetDocument.Open(fileName, false))
             {
 
@@ -170,7 +170,7 @@ namespace ConsoleApp1
             }
             return false;
         }
-        private static string getPPTFileName(string fileName) {
+        private static string getPPTText(string fileName) {
             string ret = "";
             using (PresentationDocument presentationDocument = PresentationDocument.Open(fileName, false)) {
                 var presentationPart = presentationDocument.PresentationPart;
@@ -215,15 +215,15 @@ namespace ConsoleApp1
                 // The extension match is case-sensitive, so an unmatched name keeps "####".
                 if (args[0].EndsWith(".pptx"))
                 {
-                    ret = getPPTFileName(args[0]);
+                    ret = getPPTText(args[0]);
                 }
                 else if (args[0].EndsWith(".docx"))
                 {
-                    ret = getDocumetFileName(args[0]);
+                    ret = getDocumentText(args[0]);
                 }
                 else if (args[0].EndsWith(".xlsx"))
                 {
-                    ret = getExcelFileName(args[0]);
+                    ret = getExcelText(args[0]);
                 }
 
                 //ダメなら####を出す
