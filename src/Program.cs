@@ -89,9 +89,8 @@ namespace ConsoleApp1
                     StringBuilder sb = new StringBuilder();
 
                     // Cell texts are joined with no separator. For example, "A" and "1" give "A1".
-                    foreach (Cell child in row)
+                    foreach (Cell cell in row)
                     {
-                        var cell = (Cell)child;
                         if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
                         {
                             var strings = document.WorkbookPart.GetPartsOfType<SharedStringTablePart>().First().SharedStringTable.Elements<SharedStringItem>().ToArray();
