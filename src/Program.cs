@@ -127,7 +127,7 @@ namespace ConsoleApp1
         {
             if (slidePart == null)
             {
-                throw new ArgumentNullException("presentationDocument");
+                throw new ArgumentNullException("slidePart");
             }
             if (slidePart.Slide != null)
             {
